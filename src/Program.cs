@@ -67,7 +67,7 @@ namespace BananaBotApp
             _client.MessageReceived += HandleCommandAsync;
             // Picks up every public ModuleBase class in this program, such as Banana, as command
             // handlers.
-            await _commands.AddModulesAsync(System.Reflection.Assembly.GetEntryAssembly());//Adds commands in specific class assemblies
+            await _commands.AddModulesAsync(System.Reflection.Assembly.GetEntryAssembly(), _services);//Adds commands in specific class assemblies
 
         }
 
