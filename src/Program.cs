@@ -21,7 +21,15 @@ namespace BananaBotApp
 
         public async Task RunBotAsync()
         {
-            _client = new DiscordSocketClient();
+            _client = new DiscordSocketClient(new DiscordSocketConfig
+            {
+                // DISCORD_API_URL, when set, points the bot at another server, such as the stand-in in stubs/.
+                RestClientProvider = url => Discord.Net.Rest.DefaultRestClientProvider.Create()(Environment.GetEnvironmentVariable("DISCORD_API_URL") ?? url),
+                // The commands read message text, and AnnounceUserJoined needs member events.
+                GatewayIntents = GatewayIntents.AllUnprivileged | GatewayIntents.MessageContent | GatewayIntents.GuildMembers,
+                // Keeps ToString() as "name#1234", which Banana.cs turns into file names.
+                FormatUsersInBidirectionalUnicode = false
+            });
             _commands = new CommandService();
             // Registering the same client and command service instances lets modules built through
             // _services receive them.
