@@ -24,7 +24,8 @@ namespace BananaBotApp
             _client = new DiscordSocketClient(new DiscordSocketConfig
             {
                 // DISCORD_API_URL, when set, points the bot at another server, such as the stand-in in stubs/.
-                RestClientProvider = url => Discord.Net.Rest.DefaultRestClientProvider.Create()(Environment.GetEnvironmentVariable("DISCORD_API_URL") ?? url),
+                RestClientProvider = url =>
+                    Discord.Net.Rest.DefaultRestClientProvider.Create()(Environment.GetEnvironmentVariable("DISCORD_API_URL") ?? url),
                 // The commands read message text, and AnnounceUserJoined needs member events.
                 GatewayIntents = GatewayIntents.AllUnprivileged | GatewayIntents.MessageContent | GatewayIntents.GuildMembers,
                 // Keeps ToString() as "name#1234", which Banana.cs turns into file names.

@@ -5,7 +5,7 @@
 //   Name: text             Name posts text in #general; @Name in it mentions that member, @BananaBot the bot.
 //                          A member who has not joined is taken to be in the guild already.
 //   join Name [id] [bot]   Name joins the guild, with a fixed account id if given, as a bot if "bot" is given.
-// Each message that the bot posts is printed as "#channel name: text".
+// Each message that the bot posts is printed as "#channel BananaBot: text".
 using System.Net.WebSockets;
 using System.Text.Json;
 using System.Text.Json.Nodes;

@@ -38,8 +38,12 @@ public sealed class Chat : IDisposable
     /// <summary>The next message the bot posts; the bot's log lines before it go into log.</summary>
     public string Reply(List<string>? log = null)
     {
-        for (string line; ; log?.Add(line))
-            if ((line = Read()).StartsWith(Post)) return line[Post.Length..];
+        while (true)
+        {
+            string line = Read();
+            if (line.StartsWith(Post)) return line[Post.Length..];
+            log?.Add(line);
+        }
     }
 
     string Read() => output.TryTake(out var line, TimeSpan.FromMinutes(1)) ? line : throw new TimeoutException("no more output");
