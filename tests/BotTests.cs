@@ -3,9 +3,9 @@ namespace BananaBotApp.Tests;
 // Each test has its own members; ./start gives the member Admin the first admin id of src/Modules/Banana.cs.
 public class BotTests(Chat chat) : IClassFixture<Chat>
 {
-    void Join(string name, ulong id)
+    void Join(string name, ulong id, bool bot = false)
     {
-        chat.Say($"join {name} {id}");
+        chat.Say($"join {name} {id}{(bot ? " bot" : "")}");
         Assert.Equal($"Welcome,<@{id}>", chat.Reply());
     }
 
@@ -68,8 +68,7 @@ public class BotTests(Chat chat) : IClassFixture<Chat>
     public void IgnoredMessagesGetNoReply()
     {
         Join("Tess", 7007);
-        chat.Say("join Robo 7008 bot");
-        Assert.Equal("Welcome,<@7008>", chat.Reply());
+        Join("Robo", 7008, bot: true);
         chat.Say("Robo: !banana");
         chat.Say("Admin: !Add @Tess 50");
         chat.Say("Tess: !nosuchcommand");
