@@ -167,6 +167,7 @@ static IEnumerable<string> ReadLines()
 
 record Member(string Name, ulong Id, bool Bot)
 {
-    public object User => new { id = Id.ToString(), username = Name, discriminator = (Id % 9000 + 1000).ToString(), bot = Bot };
+    // Like Discord now, members have the discriminator "0" and only bots a four-digit one.
+    public object User => new { id = Id.ToString(), username = Name, discriminator = Bot ? (Id % 9000 + 1000).ToString() : "0", bot = Bot };
     public object GuildMember => new { user = User, roles = Array.Empty<string>(), joined_at = DateTimeOffset.UtcNow, deaf = false, mute = false };
 }

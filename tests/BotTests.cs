@@ -24,6 +24,9 @@ public class BotTests(Chat chat) : IClassFixture<Chat>
         Join("Basil", 7002);
         Expect("Basil: !banana", "<@7002> you now have 100 bananas!");
         Expect("Basil: !banana", "Sorry <@7002>, but you have already got yo naners.");
+        // A name that is part of a claimant's name has not claimed.
+        Join("Bas", 7010);
+        Expect("Bas: !banana", "<@7010> you now have 100 bananas!");
     }
 
     [Fact]
@@ -39,6 +42,7 @@ public class BotTests(Chat chat) : IClassFixture<Chat>
     public void MyBananasShowsTheBalance()
     {
         Join("Milo", 7004);
+        Expect("Milo: !mybananas", "<@7004> you have 0 bananas.");
         Expect("Milo: !banana", "<@7004> you now have 100 bananas!");
         Expect("Milo: !mybananas", "<@7004> you have 100 bananas.");
     }

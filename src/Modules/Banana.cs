@@ -43,7 +43,8 @@ namespace BananaBotApp.Modules
             string user = Context.User.Username;
             string path = BananaPath(user);
             if (path == null) return;
-            string contents = File.ReadAllText(path);
+            // A member who has never claimed has no file yet, and so no bananas.
+            string contents = File.Exists(path) ? File.ReadAllText(path) : "0";
             await ReplyAsync($"{Context.User.Mention} you have {contents} bananas.");
         }
         
@@ -55,11 +56,12 @@ namespace BananaBotApp.Modules
             {
                 Console.WriteLine(name);
 
-                // ToString gives "name#1234"; dropping the '#' and four digits leaves "name", the
-                // same name !banana uses for the file. Example: "Bob#0420" becomes "Bob".
+                // ToString gives "name#1234", or just "name" for a member without a discriminator;
+                // dropping any '#' and four digits leaves "name", the same name !banana uses for the
+                // file. Example: "Bob#0420" becomes "Bob".
                 string original = name.ToString();
                 int index = original.IndexOf("#");
-                string remove = original.Remove(index, 5);
+                string remove = index < 0 ? original : original.Remove(index, 5);
                 string filePath = BananaPath(remove);
 
                 // Members who have never claimed have no file, so nothing is added and nothing is
@@ -92,7 +94,7 @@ namespace BananaBotApp.Modules
                 Console.WriteLine(name);
                 string original = name.ToString();
                 int index = original.IndexOf("#");
-                string remove = original.Remove(index, 5);
+                string remove = index < 0 ? original : original.Remove(index, 5);
                 string filePath = BananaPath(remove);
 
 
@@ -139,16 +141,16 @@ namespace BananaBotApp.Modules
            
             string original = File.ReadAllText(Checkpath);
 
-            // Check.txt holds the names of everyone who has claimed this round, joined together; a
-            // match means the member already claimed.
-            if (original.Contains($"{user}"))//Compares if user is inside file
+            // Check.txt holds the names of everyone who has claimed this round, one a line; a
+            // matching line means the member already claimed.
+            if (original.Split('\n').Contains(user))//Compares if user is a line of the file
             {
                 await ReplyAsync($"Sorry {Context.User.Mention}, but you have already got yo naners.");
             }
             else
             {
                 // The name stays in the list until !clear empties it.
-                original = original.Insert(0, user);//If not, writes the username in the file.
+                original = original.Insert(0, user + "\n");//If not, writes the username in the file.
                 File.WriteAllText(Checkpath, original);//Helps keep track of if user has used the command or not.
                 // An existing file means the member claimed in an earlier round; otherwise this is
                 // the first claim, which starts at 100.
