@@ -61,8 +61,8 @@ namespace BananaBotApp.Modules
                 // file. Example: "Bob#0420" becomes "Bob".
                 string original = name.ToString();
                 int index = original.IndexOf("#");
-                string remove = index < 0 ? original : original.Remove(index, 5);
-                string filePath = BananaPath(remove);
+                string username = index < 0 ? original : original.Remove(index, 5);
+                string filePath = BananaPath(username);
 
                 // Members who have never claimed have no file, so nothing is added and nothing is
                 // replied.
@@ -70,15 +70,14 @@ namespace BananaBotApp.Modules
                 {
 
               
-                    int import = Int32.Parse(File.ReadAllText(filePath));//Reads the contents of the file
+                    int balance = Int32.Parse(File.ReadAllText(filePath));//Reads the contents of the file
                 
-                    import = import + amount;//Adds amount
-                    string egg = import.ToString();
-                    File.WriteAllText(filePath, egg);//Resets the file
+                    balance = balance + amount;//Adds amount
+                    File.WriteAllText(filePath, balance.ToString());//Resets the file
                     // Reads the file back so the reply shows the stored value.
                     string content = File.ReadAllText(filePath);
 
-                    Console.WriteLine($"Contents of {remove}.txt = {content}");
+                    Console.WriteLine($"Contents of {username}.txt = {content}");
 
                     await ReplyAsync($"{name.Mention} now has {content} bananas.");
                 }
@@ -94,22 +93,21 @@ namespace BananaBotApp.Modules
                 Console.WriteLine(name);
                 string original = name.ToString();
                 int index = original.IndexOf("#");
-                string remove = index < 0 ? original : original.Remove(index, 5);
-                string filePath = BananaPath(remove);
+                string username = index < 0 ? original : original.Remove(index, 5);
+                string filePath = BananaPath(username);
 
 
                 if (filePath != null && File.Exists(filePath))//Checks if the file at path exists
                 {
 
 
-                    int import = Int32.Parse(File.ReadAllText(filePath));//Reads the contents of the file
+                    int balance = Int32.Parse(File.ReadAllText(filePath));//Reads the contents of the file
 
-                    import = import - amount; //Subtracts amount
-                    string egg = import.ToString();
-                    File.WriteAllText(filePath, egg);//Resets the file
+                    balance = balance - amount; //Subtracts amount
+                    File.WriteAllText(filePath, balance.ToString());//Resets the file
                     string content = File.ReadAllText(filePath);
 
-                    Console.WriteLine($"Contents of {remove}.txt = {content}");
+                    Console.WriteLine($"Contents of {username}.txt = {content}");
 
                     await ReplyAsync($"{name.Mention} now has {content} bananas.");
 
