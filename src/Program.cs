@@ -28,7 +28,7 @@ namespace BananaBotApp
                     Discord.Net.Rest.DefaultRestClientProvider.Create()(Environment.GetEnvironmentVariable("DISCORD_API_URL") ?? url),
                 // The commands read message text, and AnnounceUserJoined needs member events.
                 GatewayIntents = GatewayIntents.AllUnprivileged | GatewayIntents.MessageContent | GatewayIntents.GuildMembers,
-                // Keeps ToString() as "name#1234", which Banana.cs turns into file names.
+                // Keeps Unicode direction marks out of ToString(), which Banana.cs turns into file names.
                 FormatUsersInBidirectionalUnicode = false
             });
             _commands = new CommandService();
